@@ -40,8 +40,8 @@ namespace solrilor.storage.hardware
             OleDbCommand command = new OleDbCommand(query, connection, transaction);
 
             // Order of Add matters: OLE DB fills "?" markers by position, device first, then date.
-            OleDbParameter hdwParam = command.Parameters.Add("hdw", OleDbType.Integer); hdwParam.Value = hdw;
-            OleDbParameter dateParam = command.Parameters.Add("date", OleDbType.Date); dateParam.Value = date;
+            command.Parameters.Add("hdw", OleDbType.Integer).Value = hdw;
+            command.Parameters.Add("date", OleDbType.Date).Value = date;
 
             object o = command.ExecuteScalar();
             if (o != null && o != Convert.DBNull)
@@ -62,8 +62,8 @@ namespace solrilor.storage.hardware
             string query = "select max(c2.dtread) from Tblcounterhdw c2 where c2.idprinterhdw = ? and c2.dtread <= ?" + get_query_has_split_counters(shall_split_counters);
             OleDbCommand command = new OleDbCommand(query, connection, transaction);
             
-            OleDbParameter hdwParam = command.Parameters.Add("hdw", OleDbType.Integer); hdwParam.Value = hdw;
-            OleDbParameter dateParam = command.Parameters.Add("date", OleDbType.Date); dateParam.Value = date;
+            command.Parameters.Add("hdw", OleDbType.Integer).Value = hdw;
+            command.Parameters.Add("date", OleDbType.Date).Value = date;
 
             object o = command.ExecuteScalar();
             if (o != null && o != Convert.DBNull)
@@ -98,8 +98,8 @@ namespace solrilor.storage.hardware
                 "where c.idprinterhdw = ? and c.dtread = ?";
             OleDbCommand command = new OleDbCommand(query, connection, transaction);
 
-            OleDbParameter hdwParam = command.Parameters.Add("hdw", OleDbType.Integer); hdwParam.Value = hdw;
-            OleDbParameter dateParam = command.Parameters.Add("date", OleDbType.Date); dateParam.Value = date;
+            command.Parameters.Add("hdw", OleDbType.Integer).Value = hdw;
+            command.Parameters.Add("date", OleDbType.Date).Value = date;
 
             Counter counter = new Counter();
             using (OleDbDataReader reader = command.ExecuteReader())
@@ -227,9 +227,9 @@ namespace solrilor.storage.hardware
         {
             string query = "select count(*) from tblcounterhdw p where p.idprinterhdw = ? and dtread between ? and ? and (vlendbw > 0 or vlendcolor > 0)";
             OleDbCommand command = new OleDbCommand(query, connection, transaction);
-            OleDbParameter hdwParam = command.Parameters.Add("hdw", OleDbType.Integer); hdwParam.Value = hdw;
-            OleDbParameter beginParam = command.Parameters.Add("begin", OleDbType.Date); beginParam.Value = begin;
-            OleDbParameter endParam = command.Parameters.Add("end", OleDbType.Date); endParam.Value = end;
+            command.Parameters.Add("hdw", OleDbType.Integer).Value = hdw;
+            command.Parameters.Add("begin", OleDbType.Date).Value = begin;
+            command.Parameters.Add("end", OleDbType.Date).Value = end;
             return Convert.ToInt32(command.ExecuteScalar()) > 0;
         }
 

@@ -12,8 +12,6 @@ namespace solrilor.storage.hardware
 
             cmd.Parameters.Add("begin", OleDbType.Date).Value = begin;
             cmd.Parameters.Add("end", OleDbType.Date).Value = end;
-            cmd.Parameters["begin"].Value = begin;
-            cmd.Parameters["end"].Value = end;
             cmd.CommandTimeout = 600;
             adpt.SelectCommand = cmd;
             adpt.Fill(set, "PrinterHardware");

@@ -38,9 +38,6 @@ namespace solrilor.storage.hardware
             command.Parameters.Add("begin", OleDbType.Date).Value = begin;
             command.Parameters.Add("end", OleDbType.Date).Value = end;
 
-            OleDbParameter paraBegin = command.Parameters["begin"]; paraBegin.Value = begin;
-            OleDbParameter paraEnd = command.Parameters["end"]; paraEnd.Value = end;
-
             // Timeout in seconds for the grouped join over the whole range.
             command.CommandTimeout = 600;
 
