@@ -16,7 +16,7 @@ namespace solrilor.storage.hardware
         }
 
 
-        private string get_client_local_printers(bool shall_use_alternative_printer_name, string whereClause)
+        private string get_client_local_printers_query_text(bool shall_use_alternative_printer_name, string whereClause)
         {
             return string.Format(@"select -1 * q.idprinter as id,min(j.dtstart) as initial_date, max(j.dtstart) as last_date, 
 0 as initial_counter, 0 as initial_color_counter,
@@ -84,7 +84,7 @@ group by j.idprinter";
                 CounterUpdater updater = new CounterUpdater();
                 updater.updateCounter(set, connection, transaction, begin, end);
             }
-            filler.fill(set, connection, transaction, begin, end, get_client_local_printers(shall_use_alternative_printer_name, whereClause));
+            filler.fill(set, connection, transaction, begin, end, get_client_local_printers_query_text(shall_use_alternative_printer_name, whereClause));
             update_client_local_initial_counter(set, connection, transaction, begin, whereClause);
             return set;
         }

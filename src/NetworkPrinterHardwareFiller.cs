@@ -26,9 +26,9 @@ namespace solrilor.storage.hardware
         }
 
 
-        private List<HdwHistory> get_hardware_history(OleDbConnection cn, OleDbTransaction tr, string printer_name, int hdw, DateTime previous_date, DateTime end, string whereClause)
+        private List<HdwHistory> get_hardware_history(OleDbConnection cn, OleDbTransaction tr, string printerCol, int hdw, DateTime previous_date, DateTime end, string whereClause)
         {
-            string strCmd = "select q." + printer_name + @" as queue, a.nmaccount as account, ia.dsItem as item_account,
+            string strCmd = "select q." + printerCol + @" as queue, a.nmaccount as account, ia.dsItem as item_account,
 q.vlcostperpage as cost, q.nucolormultiplier as color_multiplier, q.stcolor, hh.dtlink from (((tblhdwhistory hh inner join printer q
 on q.idprinter = hh.idprinter) left outer join tblaccount a
 on q.idaccount = a.idaccount)
@@ -51,9 +51,9 @@ where hh.idprinterhdw = ? and hh.dtlink between ? and ? " + whereClause + " orde
         }
 
 
-        private List<HdwHistory> get_current_hdw(OleDbConnection cn, OleDbTransaction tr, string printer_name, int hdw, DateTime begin, string whereClause)
+        private List<HdwHistory> get_current_hdw(OleDbConnection cn, OleDbTransaction tr, string printerCol, int hdw, DateTime begin, string whereClause)
         {
-            string strCmd = "select q." + printer_name + @" as queue, a.nmaccount as account, ia.dsItem as item_account,
+            string strCmd = "select q." + printerCol + @" as queue, a.nmaccount as account, ia.dsItem as item_account,
 q.vlcostperpage as cost, q.nucolormultiplier as color_multiplier, q.stcolor, ? as dtlink from (((tblprinterhdw h inner join printer q
 on q.idprinter = h.idprinter) left outer join tblaccount a
 on q.idaccount = a.idaccount)
@@ -127,8 +127,8 @@ where h.idprinterhdw = ? " + whereClause;
             cmd.Parameters.Add("hdw", OleDbType.Integer);
             cmd.Parameters["hdw"].Value = hdw;
 
-            cmd.Parameters.Add("end", OleDbType.Date);
-            cmd.Parameters["end"].Value = begin;
+            cmd.Parameters.Add("begin", OleDbType.Date);
+            cmd.Parameters["begin"].Value = begin;
 
             object v = cmd.ExecuteScalar();
 
