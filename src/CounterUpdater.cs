@@ -140,7 +140,7 @@ namespace solrilor.storage.hardware
 
         public bool updateCounterBegin(OleDbConnection connection, OleDbTransaction transaction, DSPrinterHardware.PrinterHardwareRow printer, DateTime date, bool shall_split_counters)
         {
-            /// @doc Get the counter at or before the midnight of the start date.
+            // Get the counter at or before the start date.
             DateTime max_counter_dt = get_max_counter_date(connection, transaction, printer.id, date, shall_split_counters);
             // No reading at or before the start, for example a device first read after begin: fall
             // back to its earliest reading at or after begin.
@@ -167,9 +167,9 @@ namespace solrilor.storage.hardware
                 // A null is_color counts as a black-and-white device.
                 if (int_to_bool(printer["is_color"], false))
                 {
-                    /// Colour printers don't split the counters.
-                    /// However, in contrast to black-and-white printers, their counters
-                    /// are stored in the vlendcolor field instead of vlend.
+                    // Colour printers don't split the counters.
+                    // However, in contrast to black-and-white printers, their vlend
+                    // counter is stored in the colour counter instead of the black-and-white one.
                     printer.initial_color_counter = counter.end;
                 }
                 else
@@ -184,7 +184,7 @@ namespace solrilor.storage.hardware
         
         public bool updateCounterEnd(OleDbConnection connection, OleDbTransaction transaction, DSPrinterHardware.PrinterHardwareRow printer, DateTime date, bool shall_split_counters)
         {
-            /// @doc Get the counter at or before the midnight of the end date.
+            // Get the counter at or before the end date.
             DateTime max_counter_dt = get_max_counter_date(connection, transaction, printer.id, date, shall_split_counters);
             // There is no fallback to later readings here: with no reading at or before end, the
             // row's last values stay unchanged and false is returned.
@@ -205,9 +205,9 @@ namespace solrilor.storage.hardware
             {
                 if (int_to_bool(printer["is_color"], false))
                 {
-                    /// Colour printers don't split the counters.
-                    /// However, in contrast to black-and-white printers, their counters
-                    /// are stored in the vlendcolor field instead of vlend.
+                    // Colour printers don't split the counters.
+                    // However, in contrast to black-and-white printers, their vlend
+                    // counter is stored in the colour counter instead of the black-and-white one.
                     printer.last_color_counter = counter.end;
                 }
                 else
